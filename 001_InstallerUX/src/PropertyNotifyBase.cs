@@ -49,7 +49,7 @@ namespace InstallerUX
             return true;
         }
 
-        protected bool Set<T>(ref T field, T value, string[] properties)
+        protected bool Set<T>(ref T field, T value, params string[] properties)
         {
             if (EqualityComparer<T>.Default.Equals(field, value)) return false;
             field = value;

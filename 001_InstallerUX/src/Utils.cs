@@ -1,6 +1,4 @@
 using Microsoft.Deployment.WindowsInstaller;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 using System.Diagnostics;
@@ -246,6 +244,32 @@ namespace InstallerUX
             public TimeSpan System;
             public TimeSpan UserSession;
             public bool HasFastBoot;
+        }
+        /// <summary>
+        /// A yes, no or unknown answer. Casting an unknown one to bool throws.
+        /// </summary>
+        public struct Result
+        {
+            private bool? mValue;
+
+            public static readonly Result Unknown = new Result();
+
+            public bool IsNo()
+            {
+                return mValue == false;
+            }
+
+            public static explicit operator Result(bool value)
+            {
+                return new Result { mValue = value };
+            }
+
+            public static explicit operator bool(Result result)
+            {
+                if (result.mValue == null)
+                    throw new InvalidOperationException("The answer is unknown.");
+                return result.mValue.Value;
+            }
         }
         public static bool IsValidEmail(string email)
         {

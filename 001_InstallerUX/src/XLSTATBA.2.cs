@@ -11,6 +11,8 @@ using InstallerUX.Models;
 
 using BA = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication;
 
+// Burn's managed host looks for this attribute to find the bootstrapper application.
+[assembly: BootstrapperApplication(typeof(InstallerUX.XLSTATBA))]
 
 namespace InstallerUX
 {

@@ -35,7 +35,7 @@ namespace InstallerUX.Models
 
       public override bool Enabled
       {
-         get { return RootModel.ExcelProcessIsRunning && RootModel.LastError == Error.Ok &&
+         get { return RootModel.ExcelProcessIsRunning && RootModel.LastError == Error.None &&
                       RootModel.InstallState == InstallationState.Waiting &&
                         (RootModel.DetectState == DetectionState.Absent ||
                            RootModel.DetectState == DetectionState.Newer ||

@@ -68,7 +68,7 @@ namespace InstallerUX.Models
 		{
 			// The feedback is queued to send later, not sent now, so it does not hold up planning.
 			MessageSender.SendLater(mFeedback);
-			Plan(Operation.ResolveFeedback);
+			Plan(Operation.Uninstallation);
 		}
 		#endregion
 

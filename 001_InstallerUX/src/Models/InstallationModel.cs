@@ -258,13 +258,13 @@ namespace InstallerUX.Models
 				}
 				chain.EndReached += (_, __) =>
 				{
-					Plan(Operation.Install);
+					Plan(Operation.Installation);
 				};
 				RootModel.BindContextualViewModelsChain(chain, origin);
 			}
 			else
 			{
-				Plan(Operation.Install);
+				Plan(Operation.Installation);
 			}
 		}// LaunchInstallation
 
@@ -276,7 +276,7 @@ namespace InstallerUX.Models
 		{
 			// Package requests are adjusted only on a fresh install, when nothing is detected;
 			// other detection states keep Burn's choices.
-			if (RootModel.DetectState == DetectionState.None)
+			if (RootModel.DetectState == DetectionState.Absent)
 			{// handle sensitive per-package responses
 				var packageId = e.PackageId;
 				if(packageId == "NetFx40Web")

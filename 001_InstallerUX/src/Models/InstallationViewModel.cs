@@ -7,7 +7,6 @@ using System.Windows.Input;
 
 namespace InstallerUX.Models
 {
-	using Behaviors;
 	using Localization;
 	using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 	using static XLSTATBA;
@@ -72,7 +71,7 @@ namespace InstallerUX.Models
 				// running Excel, and nothing applied yet.
 				return	(RootModel.LastError == Error.None)
 					&&	!RootModel.ExcelProcessIsRunning
-					&&	(RootModel.DetectState == DetectionState.None)
+					&&	(RootModel.DetectState == DetectionState.Absent)
 					&&	RootModel.InstallState == InstallationState.Waiting;
 			}// Enabled
 		}// Enabled

@@ -68,7 +68,7 @@ namespace InstallerUX.Models
       /// </summary>
       public override bool Enabled
       {
-         get { return mRootModel.LastError == Error.Ok && mRootModel.InstallState == InstallationState.Applying; }
+         get { return mRootModel.LastError == Error.None && mRootModel.InstallState == InstallationState.Applying; }
       }
 
       /// <summary>
@@ -386,6 +386,10 @@ namespace InstallerUX.Models
 
       void OnExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs e)
       {
+         // Show the Windows Installer action under way as the status line.
+         if (mMsiMessageProcessor.ProcessEvent(e))
+            Message = mMsiMessageProcessor.LastMessage;
+
          // Cancel if cancelled.
          if (mRootModel.MustCancel)
          {
@@ -405,6 +409,8 @@ namespace InstallerUX.Models
       /// <summary>Provides Cancel.</summary>
       ICommand mCancelCommand;
 
+      /// <summary>Turns MSI action messages into a status line.</summary>
+      ProgressMessageProcessor mMsiMessageProcessor = new ProgressMessageProcessor();
       /// <summary>Message that describes the current package.</summary>
       string mMessage = "";
       /// <summary>Current value to report to the progress bar.</summary>

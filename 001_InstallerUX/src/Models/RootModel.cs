@@ -163,7 +163,7 @@ namespace InstallerUX.Models
         }
 
         /// <summary>
-        /// The last error stored into the current model state, or Error.Success.
+        /// The last error stored into the current model state, or Error.None.
         /// </summary>
         public Error LastError
         {
@@ -380,7 +380,7 @@ namespace InstallerUX.Models
         {
             // Success and any value ordered below it are ignored, so callers can pass any result
             // code.
-            if (error <= Error.Success)
+            if (error <= Error.None)
                 return;
 
             InstallState = InstallationState.Failed;
@@ -496,10 +496,10 @@ namespace InstallerUX.Models
         InstallScope AdaptInstallScope()
         {
             XLSTATBA.Log("Checking installation scope...", LogLevel.Verbose);
-            // Unspecified leaves the bundle scope unchanged; otherwise the bundle is switched to
+            // NotSet leaves the bundle scope unchanged; otherwise the bundle is switched to
             // the scope already on disk so the upgrade or removal acts on the same install.
             var installScope = InstalledState.Scope;
-            if (installScope != InstallScope.Unspecified)
+            if (installScope != InstallScope.NotSet)
             {
                 XLSTATBA.Log("Found scope: " + installScope, LogLevel.Verbose);
 
@@ -620,7 +620,7 @@ namespace InstallerUX.Models
             // will not be performed and detect state will be left as "Unknown". So we try to
             // deduce version-related detect state at this early point, to make sure the UI
             // won't show "contextual" buttons with reference to the current version.
-            DetectState = e.Installed ? DetectionState.Same : DetectionState.NotPresent;
+            DetectState = e.Installed ? DetectionState.Same : DetectionState.Absent;
 
             // Try to guess the (bundle) installed version at this point, if available
             if (e.Installed)
@@ -646,7 +646,7 @@ namespace InstallerUX.Models
                 // conflict; any other None report leaves DetectState unchanged.
                 case RelatedOperation.None:
                     // for same version, we get it on the bundle for some reason (bug?)...
-                    if (DetectState == DetectionState.NotPresent && e.Version == XLSTATBA.Bundle.Version &&
+                    if (DetectState == DetectionState.Absent && e.Version == XLSTATBA.Bundle.Version &&
                         e.RelationType == RelationType.Upgrade)
                     {
                         // but it's a conflict unless we know for sure that it's the same bundle
@@ -785,7 +785,7 @@ namespace InstallerUX.Models
                     if (XLSTATBA.Bundle.Command.Display != Display.Full)
                     {
                         XLSTATBA.Log("Invoking automatic uninstall plan.", LogLevel.Verbose);
-                        XLSTATBA.Plan(Operation.Uninstall);
+                        XLSTATBA.Plan(Operation.Uninstallation);
                     }
                 }
                 else if (Hresult.Succeeded(e.Status))
@@ -798,7 +798,7 @@ namespace InstallerUX.Models
                     XLSTATBA.Log("Checking BELRODEX installation requirements...", LogLevel.Verbose);
                     Requirements.CheckErrors();
                     // Warnings apply only to fresh installs and are passed to telemetry.
-                    if (DetectState == DetectionState.NotPresent)
+                    if (DetectState == DetectionState.Absent)
                     {
                         XLSTATBA.Log("Checking for troublesome situations...", LogLevel.Verbose);
                         Requirements.CheckWarnings();
@@ -806,7 +806,7 @@ namespace InstallerUX.Models
                     }
 
                     // Check for errors and if pertinent, automatically prepare a plan for non-interactive modes
-                    if (Requirements.Result != Error.Success)
+                    if (Requirements.Result != Error.None)
                     {
                         HandleError(Requirements.Result);
                     }
@@ -839,7 +839,7 @@ namespace InstallerUX.Models
                     else
                     {
                         // preselect the install scope: if we don't have any, prefer per-user to avoid dealing with permissions and to avoid over-installs
-                        if (DetectState == DetectionState.NotPresent && !InstallPerUser && Utils.IsW7Plus())
+                        if (DetectState == DetectionState.Absent && !InstallPerUser && Utils.IsW7Plus())
                         {
                             // Casting to bool throws if CurrentUserIsAdmin is null; the catch
                             // below logs it and skips the rest of this step.
