@@ -33,7 +33,7 @@ namespace InstallerUX.Tests
         }
 
         [Fact]
-        public void PostsEachReadyMessageAsJsonAndGoesOnAfterAFailure()
+        public async Task PostsEachReadyMessageAsJsonAndGoesOnAfterAFailure()
         {
             string url = "http://127.0.0.1:" + FreePort() + "/";
             using (var listener = new HttpListener())
@@ -56,8 +56,8 @@ namespace InstallerUX.Tests
                 sender.SendLater(new Factory { Url = url });
                 sender.SendAll();
 
-                Assert.True(received.Wait(10000));
-                Assert.Equal("POST / application/json 1 {\"text\":\"hello\"}", received.Result);
+                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
+                Assert.Equal("POST / application/json 1 {\"text\":\"hello\"}", await received);
             }
         }
     }
