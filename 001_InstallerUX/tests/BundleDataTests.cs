@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Resources;
@@ -57,6 +58,18 @@ namespace InstallerUX.Tests
             var text = screen.Texts.Single();
             Assert.Equal("https://www.example.com/fr/getting-started", text.LinkURL);
             Assert.True(text.ClickCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void TheProgressScreensTryTheCurrentScreenLast()
+        {
+            var screens = new ProgressScreenCollection("en");
+            foreach (var phases in new[] { "a", "i" })
+                screens.Screens.Add(new ProgressScreen("en", new ProgressScreenData { phases = phases, texts = new List<ProgressScreenTextData>() }));
+
+            Assert.Same(screens.Screens[1], screens.NextAvailable(Operation.Installation));
+            Assert.Same(screens.Screens[0], screens.NextAvailable(Operation.Uninstallation));
+            Assert.Same(screens.Screens[0], screens.NextAvailable(Operation.Uninstallation));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace InstallerUX.Models
       {
          RootModel = rootModel;
 
-         var reactOn = new[] { "IsRunning", "DetectState", "InstallState", "LastError" };
+         var reactOn = new[] { "ExcelProcessIsRunning", "DetectState", "InstallState", "LastError" };
          rootModel.PropertyChanged += (_, e) => {
             // Any change to one of these root properties re-evaluates Enabled.
             if (reactOn.Contains(e.PropertyName))

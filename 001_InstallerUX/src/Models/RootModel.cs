@@ -360,10 +360,10 @@ namespace InstallerUX.Models
         public void HandleViewClosed()
         {
             // We must cancel in those states
-            if (InstallState >= InstallationState.Detecting && InstallState <= InstallationState.Applying)
+            if (InstallState >= InstallationState.Planning && InstallState <= InstallationState.Applying)
             {
-                // From detection through apply the engine is still running, so closing only marks
-                // a cancel for it to pick up. Other states simply end the dispatcher.
+                // From planning through apply an engine callback will pick the cancel up, so
+                // closing only marks it. Other states simply end the dispatcher.
                 MustCancel = true;
             }
             else
@@ -669,7 +669,7 @@ namespace InstallerUX.Models
         {
             // Install facts are recorded only for packages with this prefix, and the first folder
             // found is kept.
-            if (e.PackageId.StartsWith("Msi.BELRODEX"))
+            if (e.PackageId.StartsWith("Msi.XLSTAT"))
             {
                 mDetectedState.InstallationDetected = true;
                 if (e.PackageId == "Msi.XLSTATuwp")
@@ -726,7 +726,7 @@ namespace InstallerUX.Models
             if (e.State != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState.Present)
                 return;
 
-            if (e.PackageId.StartsWith("Msi.BELRODEX"))
+            if (e.PackageId.StartsWith("Msi.XLSTAT"))
             {
                 // Remember we found something
                 mDetectedState.InstallationDetected = true;

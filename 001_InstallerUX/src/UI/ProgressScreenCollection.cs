@@ -406,13 +406,10 @@ namespace InstallerUX.UI
             }
 
             // mCurrent begins at 0, so the first call starts from index 1.
-            int next = mCurrent + 1;
+            int next = mCurrent;
             do
             {
-                if (next >= count)
-                {
-                    next = 0;
-                }
+                next = (next + 1) % count;
 
                 ProgressScreen candidate = mScreens.ElementAt(next);
                 if (candidate.IsReady(currentOperation))
@@ -421,9 +418,7 @@ namespace InstallerUX.UI
                     return candidate;
                 }
 
-                next++;
-
-            } while (next % count != mCurrent);
+            } while (next != mCurrent);
 
             return null;
         }
