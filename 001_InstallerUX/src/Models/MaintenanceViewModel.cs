@@ -84,7 +84,7 @@ namespace InstallerUX.Models
             // As soon as LaunchAction becomes Uninstall, the screen turns itself off, so the user
             // cannot trigger a second uninstall or a repair. A running spreadsheet process also
             // disables the screen.
-            return mRootModel.LastError == Error.None                     &&
+            return mRootModel.LastError == Error.None                   &&
                    !mRootModel.ExcelProcessIsRunning                    &&
                    mRootModel.InstallState == InstallationState.Waiting &&
                    mRootModel.DetectState == DetectionState.Same        &&

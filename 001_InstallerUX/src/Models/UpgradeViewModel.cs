@@ -72,7 +72,7 @@ namespace InstallerUX.Models
       {
          get
          {
-            return mRootModel.LastError == Error.None                                         &&
+            return mRootModel.LastError == Error.None                                       &&
                    !mRootModel.ExcelProcessIsRunning                                        &&
                    mRootModel.DetectState == DetectionState.Newer                           &&
                    mRootModel.InstallState == InstallationState.Waiting                     ;
