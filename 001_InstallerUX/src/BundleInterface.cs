@@ -353,7 +353,8 @@ namespace InstallerUX
             if(mPlatform == InstallPlatform.NotSet)
             {
                 if (GetInstalledScope() == InstallScope.PerUser) mPlatform = PerUserInstallPlatform;
-                else if (HasInstalledX64) mPlatform = InstallPlatform.X64;
+                // x86 goes first, as in InstalledVersion and CurrentInstallFolder.
+                else if (HasInstalledX64 && !HasInstalledX86) mPlatform = InstallPlatform.X64;
                 else mPlatform = InstallPlatform.X86;
             }
             return mPlatform;

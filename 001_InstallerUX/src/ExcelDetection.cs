@@ -249,33 +249,36 @@ namespace InstallerUX
             if (key == null)
                 return null;
 
-            object key_value = key.GetValue("VersionToReport");
-            if (key_value == null || key_value.GetType() != typeof(string))
-                return null;
-            string version_str = (string)key_value;
+            using (key)
+            {
+                object key_value = key.GetValue("VersionToReport");
+                if (key_value == null || key_value.GetType() != typeof(string))
+                    return null;
+                string version_str = (string)key_value;
 
-            // General case : first major is Excel version
-            System.Version version = null;
-            if (!System.Version.TryParse(version_str, out version))
-                return null;
-            // Major 15 maps straight to 2013. Major 16 needs ProductReleaseIds to tell 2016 from
-            // 2019, and any other major returns null.
-            if (version.Major == 15)
-                return "2013";
+                // General case : first major is Excel version
+                System.Version version = null;
+                if (!System.Version.TryParse(version_str, out version))
+                    return null;
+                // Major 15 maps straight to 2013. Major 16 needs ProductReleaseIds to tell 2016 from
+                // 2019, and any other major returns null.
+                if (version.Major == 15)
+                    return "2013";
 
-            if (version.Major != 16)
-                return null;
+                if (version.Major != 16)
+                    return null;
 
-            key_value = key.GetValue("ProductReleaseIds");
-            if (key_value == null || key_value.GetType() != typeof(string))
-                return null;
-            string release_str = (string)key_value;
+                key_value = key.GetValue("ProductReleaseIds");
+                if (key_value == null || key_value.GetType() != typeof(string))
+                    return null;
+                string release_str = (string)key_value;
 
-            // A substring match, so any release id containing "2019" counts. Every other value
-            // with major 16 reports 2016.
-            if (release_str.Contains("2019"))
-                return "2019";
-            return "2016";
+                // A substring match, so any release id containing "2019" counts. Every other value
+                // with major 16 reports 2016.
+                if (release_str.Contains("2019"))
+                    return "2019";
+                return "2016";
+            }
         }
 
         protected void AddExcelVersion(ExcelVersion version)

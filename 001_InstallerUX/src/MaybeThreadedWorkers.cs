@@ -29,14 +29,16 @@ namespace InstallerUX
         {
             worker.Tag = name;
 
+            // Attached before the start, so a task that ends at once still reports its exception.
+            worker.Ended += HandleException;
             if (worker.StartOrWait(workParameter))
             {
-                worker.Ended += HandleException;
                 workers.Add(worker);
                 return true;
             }
             else
             {
+                worker.Ended -= HandleException;
                 HandleException(worker);
                 return false;
             }
@@ -143,9 +145,12 @@ namespace InstallerUX
                 return true;
             }
 
-            // IsEnded is reset so that a finished worker can be started again.
+            // IsEnded and Exception are reset so that a finished worker can be started again.
             IsEnded = false;
-            IsInSeparateThread = false;
+            Exception = null;
+            // Set before the start, because the thread may reach the end of DoWork before Start
+            // returns.
+            IsInSeparateThread = true;
             mParameter = parameter;
             mThread = new Thread(DoWork);
 
@@ -155,14 +160,14 @@ namespace InstallerUX
             }
             catch
             {
-                // In the inline fallback, IsInSeparateThread stays false. As a result, Ended is
+                // In the inline fallback, IsInSeparateThread is false. As a result, Ended is
                 // not raised and Wait returns immediately.
+                IsInSeparateThread = false;
                 mThread = null;
                 DoWork();
                 return false;
             }
 
-            IsInSeparateThread = true;
             return true;
         }
 

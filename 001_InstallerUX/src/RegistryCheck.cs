@@ -170,30 +170,35 @@ namespace InstallerUX
 
             try
             {
-                var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default);
-                if (classesRoot == null)
-                    return false;
-
-                foreach (string subkeyName in classesRoot.GetSubKeyNames())
+                using (var classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default))
                 {
-                    if (subkeyName.StartsWith("AppX"))
+                    if (classesRoot == null)
+                        return false;
+
+                    foreach (string subkeyName in classesRoot.GetSubKeyNames())
                     {
-                        RegistryKey appKey;
-                        try
+                        if (subkeyName.StartsWith("AppX"))
                         {
-                            appKey = classesRoot.OpenSubKey(subkeyName + "\\Application");
-                            if (appKey == null)
+                            RegistryKey appKey;
+                            try
+                            {
+                                appKey = classesRoot.OpenSubKey(subkeyName + "\\Application");
+                                if (appKey == null)
+                                    continue;
+                            }
+                            catch
+                            {
                                 continue;
-                        }
-                        catch
-                        {
-                            continue;
-                        }
+                            }
 
-                        string appUserModelKey = (string)appKey.GetValue("AppUserModelID");
+                            using (appKey)
+                            {
+                                string appUserModelKey = (string)appKey.GetValue("AppUserModelID");
 
-                        if (appUserModelKey != null && appUserModelKey.ToLower().StartsWith(appId))
-                            return true;
+                                if (appUserModelKey != null && appUserModelKey.ToLower().StartsWith(appId))
+                                    return true;
+                            }
+                        }
                     }
                 }
             }

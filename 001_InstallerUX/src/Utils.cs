@@ -78,7 +78,9 @@ namespace InstallerUX
                 if (Environment.TickCount < 0)
                 {
                     // https://docs.microsoft.com/en-us/dotnet/api/system.environment.tickcount?redirectedfrom=MSDN&view=netframework-4.7.2#System_Environment_TickCount
-                    tickCount = 0x7fffffff - Environment.TickCount;
+                    // Past 24.9 days the count wraps to negative; read unsigned it still gives the
+                    // elapsed milliseconds.
+                    tickCount = (uint)Environment.TickCount;
                 }
                 else
                 {
@@ -113,6 +115,10 @@ namespace InstallerUX
                 catch
                 {
                 }
+                finally
+                {
+                    key.Close();
+                }
             }
 
             // Unknown
@@ -124,56 +130,64 @@ namespace InstallerUX
             Utils.Uptime uptime = new Utils.Uptime();
 
             // Search start time for current user and system session
-            EventLogReader systemLog = new EventLogReader(new EventLogQuery("System", PathType.LogName, "*[System/Provider/@Name=\"Microsoft-Windows-Kernel-Boot\" and System/EventID=27]")
+            using (EventLogReader systemLog = new EventLogReader(new EventLogQuery("System", PathType.LogName, "*[System/Provider/@Name=\"Microsoft-Windows-Kernel-Boot\" and System/EventID=27]")
             {
                 ReverseDirection = true
-            });
-
-            bool bSystem = false;
-            bool bUserSession = false;
-            for (; ; )
+            }))
             {
-                EventRecord currentRecord = systemLog.ReadEvent();
-
-                // End of log, be done
-                if (null == currentRecord)
+                bool bSystem = false;
+                bool bUserSession = false;
+                for (; ; )
                 {
-                    break;
-                }
+                    EventRecord currentRecord = systemLog.ReadEvent();
 
-                if (currentRecord.TimeCreated.HasValue)
-                {
-                    if (currentRecord.Properties.Count >= 1)
+                    // End of log, be done
+                    if (null == currentRecord)
                     {
-                        EventProperty prop = currentRecord.Properties[0];
-                        if (prop.Value.GetType() == typeof(UInt32))
-                        {
-                            UInt32 bootType = (UInt32)prop.Value;
-                            if (bootType == 0)
-                            {
-                                // System session not saved
-                                if (bSystem == false)
-                                {
-                                    uptime.System = DateTime.Now - currentRecord.TimeCreated.Value;
-                                    bSystem = true;
-                                }
-                            }
-                            else
-                            {
-                                // User session not saved
-                                if (bUserSession == false)
-                                {
-                                    uptime.UserSession = DateTime.Now - currentRecord.TimeCreated.Value;
-                                    bUserSession = true;
-                                }
-                            }
+                        break;
+                    }
 
-                            // Got both, done
-                            if (bSystem && bUserSession)
-                                break;
+                    using (currentRecord)
+                    {
+                        if (currentRecord.TimeCreated.HasValue)
+                        {
+                            if (currentRecord.Properties.Count >= 1)
+                            {
+                                EventProperty prop = currentRecord.Properties[0];
+                                if (prop.Value.GetType() == typeof(UInt32))
+                                {
+                                    UInt32 bootType = (UInt32)prop.Value;
+                                    if (bootType == 0)
+                                    {
+                                        // System session not saved
+                                        if (bSystem == false)
+                                        {
+                                            uptime.System = DateTime.Now - currentRecord.TimeCreated.Value;
+                                            bSystem = true;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        // User session not saved
+                                        if (bUserSession == false)
+                                        {
+                                            uptime.UserSession = DateTime.Now - currentRecord.TimeCreated.Value;
+                                            bUserSession = true;
+                                        }
+                                    }
+
+                                    // Got both, done
+                                    if (bSystem && bUserSession)
+                                        break;
+                                }
+                            }
                         }
                     }
                 }
+
+                // No boot event at all, fall back to basic uptime
+                if (!bSystem && !bUserSession)
+                    return new Utils.Uptime(GetSystemUptime());
             }
 
             uptime.HasFastBoot = true;
@@ -363,11 +377,13 @@ namespace InstallerUX
         {
             try
             {
-                Process sp = new Process();
-                sp.StartInfo.FileName = processName;
-                sp.StartInfo.UseShellExecute = true;
-                sp.StartInfo.Verb = "open";
-                sp.Start();
+                using (Process sp = new Process())
+                {
+                    sp.StartInfo.FileName = processName;
+                    sp.StartInfo.UseShellExecute = true;
+                    sp.StartInfo.Verb = "open";
+                    sp.Start();
+                }
             }
             catch (System.Exception ex)
             {
@@ -378,19 +394,21 @@ namespace InstallerUX
         {
             try
             {
-                Process sp = new Process();
-                sp.StartInfo.FileName = processName;
-                sp.StartInfo.UseShellExecute = true;
-                sp.StartInfo.Verb = "open";
-                if (!string.IsNullOrEmpty(arguments))
+                using (Process sp = new Process())
                 {
-                    sp.StartInfo.Arguments = arguments;
+                    sp.StartInfo.FileName = processName;
+                    sp.StartInfo.UseShellExecute = true;
+                    sp.StartInfo.Verb = "open";
+                    if (!string.IsNullOrEmpty(arguments))
+                    {
+                        sp.StartInfo.Arguments = arguments;
+                    }
+                    if (!string.IsNullOrEmpty(workDir))
+                    {
+                        sp.StartInfo.WorkingDirectory = workDir;
+                    }
+                    sp.Start();
                 }
-                if (!string.IsNullOrEmpty(workDir))
-                {
-                    sp.StartInfo.WorkingDirectory = workDir;
-                }
-                sp.Start();
             }
             catch (System.Exception ex)
             {
@@ -453,7 +471,11 @@ namespace InstallerUX
         {
             try
             {
-                return (string)RegistryKey.OpenBaseKey(registry, RegistryView.Registry64).OpenSubKey(keyPath).GetValue(valueName, defaultValue);
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(registry, RegistryView.Registry64))
+                using (RegistryKey key = baseKey.OpenSubKey(keyPath))
+                {
+                    return (string)key.GetValue(valueName, defaultValue);
+                }
             }
             catch
             {
@@ -684,8 +706,7 @@ namespace InstallerUX
             try
             {
                 System.Net.ServicePointManager.SecurityProtocol
-                    = SecurityProtocolType.Ssl3
-                    | SecurityProtocolType.Tls
+                    = SecurityProtocolType.Tls
                     | SecurityProtocolType.Tls11
                     | SecurityProtocolType.Tls12;
             }
@@ -717,23 +738,24 @@ namespace InstallerUX
             try
             {
                 // Will stop bootstrapper from completing until a response is served
-                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)httpRequest.GetResponse();
-
-                if (response.StatusCode != HttpStatusCode.OK)
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)httpRequest.GetResponse())
                 {
-                    XLSTATBA.Log("Server returned an error for remote file.", LogLevel.Error);
-                    XLSTATBA.Log("Details: error code " + response.StatusCode.ToString(), LogLevel.Verbose);
-                    return false;
-                }
+                    if (response.StatusCode != HttpStatusCode.OK)
+                    {
+                        XLSTATBA.Log("Server returned an error for remote file.", LogLevel.Error);
+                        XLSTATBA.Log("Details: error code " + response.StatusCode.ToString(), LogLevel.Verbose);
+                        return false;
+                    }
 
-                // Verify same size if asked
-                if (expectedSize > 0)
-                {
-                    return (response.ContentLength == expectedSize);
-                }
+                    // Verify same size if asked
+                    if (expectedSize > 0)
+                    {
+                        return (response.ContentLength == expectedSize);
+                    }
 
-                // Just a head with HTTP status ok is considered a file exists
-                return true;
+                    // Just a head with HTTP status ok is considered a file exists
+                    return true;
+                }
             }
             catch (System.Exception wex)
             {

@@ -13,7 +13,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel = 2
     }
 
-    public abstract class CommonFileDialog
+    public abstract class CommonFileDialog : IDisposable
     {
         /// <summary>
         /// True on Windows Vista (6.0) or later.
@@ -33,6 +33,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string FileName { get; protected set; }
 
         public abstract CommonFileDialogResult ShowDialog(IntPtr ownerWindowHandle);
+
+        /// <summary>
+        /// Nothing to release: the folder browser is disposed as soon as it closes.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class CommonOpenFileDialog : CommonFileDialog

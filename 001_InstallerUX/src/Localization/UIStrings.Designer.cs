@@ -185,6 +185,12 @@ namespace InstallerUX.Localization {
             }
         }
         
+        public static string errorDiskFull {
+            get {
+                return ResourceManager.GetString("errorDiskFull", resourceCulture);
+            }
+        }
+        
         public static string errorDowngrade {
             get {
                 return ResourceManager.GetString("errorDowngrade", resourceCulture);

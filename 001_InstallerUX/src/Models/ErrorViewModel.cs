@@ -119,8 +119,8 @@ namespace InstallerUX.Models
 						return UIStrings.errorRestartRequired;
 					case Error.RestrictedByPolicy:
 						return UIStrings.errorPolicyRestricted;
-					// Disk full has no message of its own and yields an empty string.
 					case Error.DiskIsFull:
+						return UIStrings.errorDiskFull;
 					default:
 						return "";
 				}

@@ -169,7 +169,7 @@ namespace InstallerUX.Models
 			if (CommonFileDialog.IsPlatformSupported)
 			{
 
-				var browse = new CommonOpenFileDialog()
+				using (var browse = new CommonOpenFileDialog()
 				{
 					EnsureReadOnly = false,
 					IsFolderPicker = true,
@@ -177,26 +177,30 @@ namespace InstallerUX.Models
 					Multiselect = false,
 					InitialDirectory = Environment.GetFolderPath(folderType),
 					Title = UIStrings.titleInstallFolder
-				};
-				if (browse.ShowDialog(Window) != CommonFileDialogResult.Ok)
+				})
 				{
-					return;
+					if (browse.ShowDialog(Window) != CommonFileDialogResult.Ok)
+					{
+						return;
+					}
+					newFolder = browse.FileName;
 				}
-				newFolder = browse.FileName;
 			}
 			else
 			{
-				var browse = new System.Windows.Forms.FolderBrowserDialog
+				using (var browse = new System.Windows.Forms.FolderBrowserDialog
 				{
 					RootFolder = folderType,
 					ShowNewFolderButton = true,
 					Description = UIStrings.titleInstallFolder
-				};
-				if (browse.ShowDialog(System.Windows.Forms.Control.FromHandle(Window)) != System.Windows.Forms.DialogResult.OK)
+				})
 				{
-					return;
+					if (browse.ShowDialog(System.Windows.Forms.Control.FromHandle(Window)) != System.Windows.Forms.DialogResult.OK)
+					{
+						return;
+					}
+					newFolder = browse.SelectedPath;
 				}
-				newFolder = browse.SelectedPath;
 			}
 			if (string.IsNullOrEmpty(newFolder))
 			{

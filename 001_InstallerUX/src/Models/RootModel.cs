@@ -344,7 +344,7 @@ namespace InstallerUX.Models
                 {
                     // Set returns true only on change, so the cancel is logged once, when it turns
                     // on.
-                    if (Set(ref mCancelled, value, "Cancelled") && value)
+                    if (Set(ref mCancelled, value, "MustCancel") && value)
                     {
                         XLSTATBA.Log("Will cancel the installation...", LogLevel.Verbose);
                     }

@@ -35,9 +35,13 @@ namespace InstallerUX.Models
             foreach (var p in _processes)
             {
                // Without EnableRaisingEvents, Exited never fires and IsRunning would not update
-               // when the user closes Excel.
-               p.EnableRaisingEvents = true;
-               p.Exited += HandleProcessExit;
+               // when the user closes Excel. A process that cannot be watched is skipped.
+               try
+               {
+                  p.EnableRaisingEvents = true;
+                  p.Exited += HandleProcessExit;
+               }
+               catch { }
             }
             OnPropertyChanged("IsRunning");
          }

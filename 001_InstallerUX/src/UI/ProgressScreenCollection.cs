@@ -367,15 +367,17 @@ namespace InstallerUX.UI
                 parameters += kv.Key + "=" + kv.Value; 
             }
 
-            WebClient wc = new WebClient();
             string manifestContent = "";
-            try
+            using (WebClient wc = new WebClient())
             {
-                manifestContent = wc.DownloadString(manifestUrl + parameters);
-            }
-            catch
-            {
-                return false;
+                try
+                {
+                    manifestContent = wc.DownloadString(manifestUrl + parameters);
+                }
+                catch
+                {
+                    return false;
+                }
             }
 
             ProcessManifest(manifestContent);

@@ -53,6 +53,13 @@ namespace InstallerUX.UI
                     str = altText;
                 }
 
+                // Neither the user's language nor English
+                if (string.IsNullOrEmpty(str))
+                {
+                    Valid = false;
+                    return;
+                }
+
                 Data.content = str;
             }
 

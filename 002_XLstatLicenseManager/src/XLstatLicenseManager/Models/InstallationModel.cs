@@ -23,7 +23,7 @@ namespace XLstatLicenseManager.Models
             RegistryKey subkey = null;
             try
             {
-                subkey = key.OpenSubKey("Software")?.OpenSubKey("XLSTAT+")?.OpenSubKey("General");
+                subkey = key.OpenSubKey(@"Software\XLSTAT+\General");
                 return (string)subkey?.GetValue("Path");
             }
             finally
