@@ -155,9 +155,9 @@ namespace InstallerUX
                     {
                         LoadInstallerData();
                     }
-                    catch (Exception e1)
+                    catch (Exception ex)
                     {
-                        Log("Data loading raised an exception:" + e1.Message);
+                        Log("Data loading raised an exception:" + ex.Message);
                     }
                 };
                 // Detection starts only after the preload finishes, whether it succeeded or not,

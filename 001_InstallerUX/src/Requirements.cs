@@ -150,7 +150,7 @@ namespace InstallerUX
             // because only higher values are kept.
             int minor = -1;
 
-            var Core = new Action<string, RegistryCheck.Section>
+            var readRuntimeMinor = new Action<string, RegistryCheck.Section>
             (
                 (arch, section) =>
                 {
@@ -178,12 +178,12 @@ namespace InstallerUX
             );
 
             // We need the VC redist archi
-            Core.Invoke("x86", RegistryCheck.Section.Registry32);
+            readRuntimeMinor.Invoke("x86", RegistryCheck.Section.Registry32);
             // All four combinations of runtime architecture and registry view are probed. The
             // highest Minor found across them decides the result.
-            Core.Invoke("x86", RegistryCheck.Section.Registry64);
-            Core.Invoke("x64", RegistryCheck.Section.Registry32);
-            Core.Invoke("x64", RegistryCheck.Section.Registry64);
+            readRuntimeMinor.Invoke("x86", RegistryCheck.Section.Registry64);
+            readRuntimeMinor.Invoke("x64", RegistryCheck.Section.Registry32);
+            readRuntimeMinor.Invoke("x64", RegistryCheck.Section.Registry64);
 
             // Only a found Minor in the range 0..9 counts. For example, Minor 9 gives true, Minor
             // 10 gives false and no key gives false.
@@ -249,18 +249,18 @@ namespace InstallerUX
             // not consulted.
             if (XLSTATBA.Excel.HasClickToRun())
                 return true;
-            string skip1 = XLSTATBA.Bundle.GetStringVariable("HasFM20x86", "");
-            string skip2 = XLSTATBA.Bundle.GetStringVariable("HasFM20x64", "");
+            string fm20x86 = XLSTATBA.Bundle.GetStringVariable("HasFM20x86", "");
+            string fm20x64 = XLSTATBA.Bundle.GetStringVariable("HasFM20x64", "");
             bool hasFM20Bit = false;
             // A bundle variable counts only when Excel of the same bitness is present. Any
             // non-empty value is taken as presence.
-            if (skip1.Length != 0
+            if (fm20x86.Length != 0
                 && XLSTATBA.Excel.HasExcel(ExcelDetection.Bitness.X86))
             {
                 hasFM20Bit = true;
             }
             if (hasFM20Bit == false
-                && skip2.Length != 0
+                && fm20x64.Length != 0
                 && XLSTATBA.Excel.HasExcel(ExcelDetection.Bitness.X64))
             {
                 hasFM20Bit = true;

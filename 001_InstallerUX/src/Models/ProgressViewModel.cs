@@ -220,7 +220,7 @@ namespace InstallerUX.Models
       }
 
 
-      void OnApplyPhaseCount(object sneder, ApplyPhaseCountArgs e)
+      void OnApplyPhaseCount(object sender, ApplyPhaseCountArgs e)
       {
          // Progress is divided by this count. Until the engine reports it, the count is 0, and any
          // progress callback before then would divide by zero.
