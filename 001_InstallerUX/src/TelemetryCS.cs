@@ -42,7 +42,7 @@ namespace InstallerUX
                 sid = Utils.GetSessionIdentifier(),
 
                 op = (byte)mContext.Operation,
-                p = 1,
+                p = Settings.TelemetryProductId,
                 s = GetInstallScope(),
 
                 ver = mVersion.ToString(3),

@@ -400,7 +400,7 @@ namespace InstallerUX.Models
 
       #region Private member variables
       /// <summary>Delay in milliseconds between two progress screens.</summary>
-      const int IMAGE_ROTATION_TIMEOUT = 5000;
+      const int IMAGE_ROTATION_TIMEOUT = Settings.ProgressScreenCycleInterval;
 
       /// <summary>Reference to the root model underlying all the view models.</summary>
       RootModel mRootModel;

@@ -188,7 +188,7 @@ namespace InstallerUX.Models
         {
             var message = new FeedbackMessage()
             {
-                product = 1,
+                product = Settings.FeedbackProductId,
                 message = Utils.NullIfEmpty(mMsg),
                 email = Utils.NullIfEmpty(this.Email),
                 uid = Utils.GetUserIdentificator(),

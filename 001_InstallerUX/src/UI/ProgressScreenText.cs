@@ -158,7 +158,7 @@ namespace InstallerUX.UI
             {
                 if (Data.size == 0)
                 {
-                    return 18;
+                    return Settings.ScreenTextDefaultSize;
                 }
                 else
                 {
