@@ -91,7 +91,7 @@ namespace InstallerUX
         {
             // This assumes data[0] is the action name and data[1] its description. A list with
             // fewer entries throws here.
-            switch ((String)data[0])
+            switch (data[0])
             {
                 case "FindRelatedProducts":
                 case "AppSearch":
@@ -114,7 +114,7 @@ namespace InstallerUX
                 case "PublishProduct":
                 case "RollbackCleanup":
 
-                    return SetCurrentAction((String)data[1]); //action start message, 2nd parameter is the text
+                    return SetCurrentAction(data[1]); //action start message, 2nd parameter is the text
 
                 // These actions report per-item progress through ActionData. Their title is held
                 // back until data arrives.
@@ -122,7 +122,7 @@ namespace InstallerUX
                 case "RemoveFiles":
                 case "InstallFiles":
                     {
-                        return SetCurrentAction((String)data[1], true); //action start message, 2nd parameter is the text, no ActionData, this action produces ActionData
+                        return SetCurrentAction(data[1], true); //action start message, 2nd parameter is the text, no ActionData, this action produces ActionData
                     }
                 // Unlisted actions are not shown, and they also end data mode.
                 default:
@@ -156,7 +156,7 @@ namespace InstallerUX
             if (mActionDataIndex >= data.Count)
                 return false;
 
-            mActionData = (String)data[mActionDataIndex];
+            mActionData = data[mActionDataIndex];
             return true;
         }
     }

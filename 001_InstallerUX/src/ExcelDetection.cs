@@ -128,8 +128,7 @@ namespace InstallerUX
             List<string> list = new List<string>(mExcels.Count);
             foreach (ExcelVersion version in mExcels)
             {
-                string s = "Excel " + version.Version;
-                list.Add(s);
+                list.Add("Excel " + version.Version);
             }
             return list;
         }

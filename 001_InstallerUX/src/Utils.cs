@@ -66,7 +66,7 @@ namespace InstallerUX
             {
                 if (Stopwatch.IsHighResolution)
                 {
-                    return TimeSpan.FromSeconds((double)Stopwatch.GetTimestamp() / (double)Stopwatch.Frequency);
+                    return TimeSpan.FromSeconds((double)Stopwatch.GetTimestamp() / Stopwatch.Frequency);
                 }
             }
             catch { }
@@ -197,10 +197,8 @@ namespace InstallerUX
         }
         public static Utils.Uptime GetUptime()
         {
-            // Check if FastBoot is supported
-            Version version = Environment.OSVersion.Version;
-
             Utils.Uptime result;
+            // Check if FastBoot is supported
             if ((bool)IsFastbootEnabled())
             {
                 // Try getting restart time from Event Log

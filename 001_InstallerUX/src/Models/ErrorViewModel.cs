@@ -108,7 +108,7 @@ namespace InstallerUX.Models
 						var result = UIStrings.errorAccessDenied;
 						if (PermissionHelper.CurrentUserIsAdmin.IsNo())
 						{
-							result += (" " + UIStrings.errorNoAdmin);
+							result += " " + UIStrings.errorNoAdmin;
 						}
 						return result;
 					case Error.BundleCorrupted:
@@ -201,7 +201,7 @@ namespace InstallerUX.Models
 			var data = Context.LastErrorData;
 			if (data != null && !String.IsNullOrEmpty(data.Message))
 			{
-				message += (" " + data.Message);
+				message += " " + data.Message;
 			}
 			switch (Context.PlannedAction)
 			{
@@ -211,11 +211,11 @@ namespace InstallerUX.Models
 					// restart.
 					if (PermissionHelper.CurrentUserIsAdmin.IsNo())
 					{
-						firstPart += (" " + UIStrings.errorNoAdmin);
+						firstPart += " " + UIStrings.errorNoAdmin;
 					}
 					else
 					{
-						firstPart += (" " + UIStrings.errorPleaseRestart);
+						firstPart += " " + UIStrings.errorPleaseRestart;
 					}
 					return firstPart + message;
 				case LaunchAction.Repair:

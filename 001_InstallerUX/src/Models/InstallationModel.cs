@@ -148,9 +148,9 @@ namespace InstallerUX.Models
 			{
 				if(list != "")
 				{
-					list += (", ");
+					list += ", ";
 				}
-				list += (version.DisplayValue);
+				list += version.DisplayValue;
 			});
 			return list;
 		}// GetExcelStringList
@@ -228,12 +228,11 @@ namespace InstallerUX.Models
 			{ // nothing to be done if license is not accepted
 				return;
 			}
-			var rerecords = PerUserInstalls;
 			// A per-machine install while per-user records exist adds a scope warning listing
 			// those users, which is shown before planning.
-			if(!InstallPerUser && rerecords.HasValues())
+			if(!InstallPerUser && PerUserInstalls.HasValues())
 			{
-				Requirements.Warnings.Add(new Warning("SCP", UIStrings.titleWarningScope, String.Format(UIStrings.textWarningScope, String.Join(", ", rerecords.GetValues())), ""));
+				Requirements.Warnings.Add(new Warning("SCP", UIStrings.titleWarningScope, String.Format(UIStrings.textWarningScope, String.Join(", ", PerUserInstalls.GetValues())), ""));
 			}
 			else if(InstallPerUser)
 			{// plan to add our username to those who installed XLSTAT-BA private
@@ -241,7 +240,7 @@ namespace InstallerUX.Models
 				// leaves no stale record; force overwrites an existing entry.
 				FinalActions.PushBack(FinalActionScheduler.ExecuteOn.Success, (bool _) =>
 				{
-					if (!rerecords.Add(Environment.UserName, force: true))
+					if (!PerUserInstalls.Add(Environment.UserName, force: true))
 					{
 						Log("Failed to record per-user install.", LogLevel.Verbose);
 					}

@@ -71,7 +71,7 @@ namespace InstallerUX.Models
             get
             {
                 // UninstallReason not selected
-                if ((UninstallReason == UninstallReason.Unspecified))
+                if (UninstallReason == UninstallReason.Unspecified)
                 {
                     return UIStrings.textFeedbackErrorSelectOption;
                 }
@@ -215,7 +215,7 @@ namespace InstallerUX.Models
         public string[] GetAdditionalHeaders()
         {
             // Gives the message format version, for example "X-msg-version: 1".
-            return new string[] { (mVersHeader + ": " + mMsgVersion.ToString()) };
+            return new string[] { mVersHeader + ": " + mMsgVersion.ToString() };
         }
         #endregion IHTTPMessageFactory
     }
