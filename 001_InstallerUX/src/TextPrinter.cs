@@ -8,7 +8,7 @@ namespace InstallerUX
     /// </summary>
     public class TextPrinter
     {
-        PrintDocument pd1 = new PrintDocument();
+        PrintDocument _printDocument = new PrintDocument();
         /// <summary>
         /// This is the default font, used by every constructor except the one that takes PrintFont.
         /// </summary>
@@ -55,15 +55,15 @@ namespace InstallerUX
         /// </summary>
         public void Print()
         {
-            pd1.DefaultPageSettings.Landscape = _Landscape;
-            pd1.PrintPage += new PrintPageEventHandler(pd1_PrintPage);
+            _printDocument.DefaultPageSettings.Landscape = _Landscape;
+            _printDocument.PrintPage += new PrintPageEventHandler(OnPrintPage);
             // The heading is added before printing starts because the page handler uses up
             // _PrintString as it prints.
             if(_Name != "")
             {
                _PrintString = _Name + "\n\n" + _PrintString; 
             }
-            pd1.Print();
+            _printDocument.Print();
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace InstallerUX
         /// page. It then sets the PrintString member to a new value that contains all
         /// the text that has not yet been printed.
         /// </summary>
-        private void pd1_PrintPage(object sender, PrintPageEventArgs e)
+        private void OnPrintPage(object sender, PrintPageEventArgs e)
         {
             int charsOnPage = 0;
             int linesPerPage = 0;
